@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
+using PvDotNet;
 
 
 
@@ -890,8 +891,8 @@ namespace PvGUIDotNet
                 {
                     ROIChanged(Rectangle.FromLTRB(mROIRect.Left,
                                   mROIRect.Top, 
-                                  mROIRect.Width,
-                                  mROIRect.Height));
+                                  mROIRect.Right,
+                                  mROIRect.Bottom));
                 }
                 Invalidate();
             }

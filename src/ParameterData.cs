@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
+using PvDotNet;
 
 namespace PvGUIDotNet
 {
@@ -127,6 +128,7 @@ namespace PvGUIDotNet
             // One array is built here and reused for every BeginInvoke, so no new allocation is
             // made on each change notification.
             mNotifyParams = new object[] { this };
+            mParameter.OnParameterUpdate += OnParameterChanged;
         }
 
         public object[] NotifyParams
@@ -1061,6 +1063,7 @@ namespace PvGUIDotNet
 
         public void Release()
         {
+            mParameter.OnParameterUpdate -= OnParameterChanged;
             mBrowserControl = null;
             mParameter = null;
             mSelectors = null;

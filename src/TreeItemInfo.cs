@@ -60,6 +60,129 @@ namespace PvGUIDotNet
             get { return mAttributes; }
         }
     }
+
+    internal abstract class TreeItemInfoInterface : TreeItemInfo
+    {
+        public override Boolean IsInterface
+        {
+            get { return true; }
+        }
+
+        public static TreeItemInfoInterface Create(PvInterface aInterface)
+        {
+            if (aInterface.Type == PvInterfaceType.PvInterfaceTypeGEV)
+            {
+                return new TreeItemInfoNetworkAdapter();
+            }
+            return new TreeItemInfoUSBHostController();
+        }
+
+        public static void GetIndex(PvInterface aInterface, ref string aIndex)
+        {
+            if (aInterface is PvNetworkAdapter)
+            {
+                TreeItemInfoNetworkAdapter.GetIndex((PvNetworkAdapter)aInterface, ref aIndex);
+            }
+            else
+            {
+                TreeItemInfoUSBHostController.GetIndex(aInterface as PvUSBHostController, ref aIndex);
+            }
+        }
+
+        public void Update(PvSystem aSystem, PvInterface aInterface)
+        {
+            DisplayID = aInterface.DisplayID;
+            UniqueID = aInterface.UniqueID;
+            UpdateAttributes(aSystem, aInterface);
+            UpdateImage(aSystem, aInterface);
+        }
+
+        protected abstract void UpdateAttributes(PvSystem aSystem, PvInterface aInterface);
+
+        protected abstract void UpdateImage(PvSystem aSystem, PvInterface aInterface);
+    }
+
+    internal abstract class TreeItemInfoDevice : TreeItemInfo
+    {
+        private Boolean mSelectable;
+        private PvDeviceInfoType mType;
+        // When the device was last reported, in ticks, so that devices no longer found age out.
+        private long mLastTimestamp;
+
+        public TreeItemInfoDevice(Boolean aSelectable)
+        {
+            mSelectable = aSelectable;
+        }
+
+        public override Boolean IsDevice
+        {
+            get { return true; }
+        }
+
+        public Boolean Selectable
+        {
+            get { return mSelectable; }
+        }
+
+        public Boolean IsReachable { get; protected set; }
+
+        public PvDeviceInfoType Type
+        {
+            get { return mType; }
+        }
+
+        public long LastTimestamp
+        {
+            get { return mLastTimestamp; }
+        }
+
+        // The index of the interface the device was found under, as a key of the interface map.
+        public string InterfaceIndex { get; set; }
+
+        /// <summary>
+        /// Plain USB devices are never selectable, as the dialog's OK button treats them.
+        /// </summary>
+        public static TreeItemInfoDevice Create(PvDeviceInfo aDeviceInfo, Boolean aGEVSelectable, Boolean aU3VSelectable, Boolean aBraverelProtocolSelectable)
+        {
+            switch (aDeviceInfo.Type)
+            {
+                case PvDeviceInfoType.PvDeviceInfoTypeGEV:
+                    return new TreeItemInfoGEV(aGEVSelectable);
+                case PvDeviceInfoType.PvDeviceInfoTypeBraverelProtocol:
+                    return new TreeItemInfoBraverelProtocol(aBraverelProtocolSelectable);
+                case PvDeviceInfoType.PvDeviceInfoTypeU3V:
+                    return new TreeItemInfoU3V(aU3VSelectable);
+                default:
+                    return new TreeItemInfoUSB(false);
+            }
+        }
+
+        public static void GetIndex(PvInterface aInterface, PvDeviceInfo aDeviceInfo, ref string aIndex)
+        {
+            TreeItemInfoGEV.GetIndex(aInterface, aDeviceInfo as PvDeviceInfoGEV, ref aIndex);
+            TreeItemInfoBraverelProtocol.GetIndex(aInterface, aDeviceInfo as PvDeviceInfoBraverelProtocol, ref aIndex);
+            TreeItemInfoU3V.GetIndex(aInterface, aDeviceInfo as PvDeviceInfoU3V, ref aIndex);
+            TreeItemInfoUSB.GetIndex(aInterface, aDeviceInfo as PvDeviceInfoUSB, ref aIndex);
+        }
+
+        public void Update(PvInterface aInterface, PvDeviceInfo aDeviceInfo)
+        {
+            mType = aDeviceInfo.Type;
+            DisplayID = aDeviceInfo.DisplayID;
+            UniqueID = aDeviceInfo.UniqueID;
+            mLastTimestamp = DateTime.Now.Ticks;
+            UpdateAttributes(aInterface, aDeviceInfo);
+            UpdateImage(aDeviceInfo);
+        }
+
+        public virtual void FinalizeUpdate()
+        {
+        }
+
+        protected abstract void UpdateAttributes(PvInterface aInterface, PvDeviceInfo aDeviceInfo);
+
+        protected abstract void UpdateImage(PvDeviceInfo aDeviceInfo);
+    }
     
     internal class TreeItemInfoGEV : TreeItemInfoDevice
     {
@@ -631,8 +754,7 @@ namespace PvGUIDotNet
                     break;
             }
 
-            // The list is not cleared first, unlike the other device types, so each refresh
-            // appends another Status row.
+            Attributes.Clear();
             Attributes.Add(new AttributePair("Status", aStatus));
 
             IsReachable = true;
