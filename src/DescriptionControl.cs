@@ -59,10 +59,15 @@ namespace PvGUIDotNet
 
         private void AddTextNormal(string aText)
         {
+            int lStart = this.Text.Length;
             this.SelectionFont = mFont;
             // Appending always happens at the end, so text is added in call order.
             Select(this.Text.Length, 0);
             this.SelectedText = aText;
+            // Mono's RichTextBox styles only selected text, so the inserted run is selected and
+            // given its font.
+            Select(lStart, aText.Length);
+            this.SelectionFont = mFont;
             Select(this.Text.Length, 0);
             // Restores the normal font at the caret so later typing or appends are not styled by
             // the last run.
@@ -71,18 +76,24 @@ namespace PvGUIDotNet
 
         private void AddTextBold(string aText)
         {
+            int lStart = this.Text.Length;
             this.SelectionFont = mBold;
             Select(this.Text.Length, 0);
             this.SelectedText = aText;
+            Select(lStart, aText.Length);
+            this.SelectionFont = mBold;
             Select(this.Text.Length, 0);
             this.SelectionFont = mFont;
         }
 
         public void AddTextBig(string aText)
         {
+            int lStart = this.Text.Length;
             this.SelectionFont = mHeader;
             Select(this.Text.Length, 0);
             this.SelectedText = aText;
+            Select(lStart, aText.Length);
+            this.SelectionFont = mHeader;
             Select(this.Text.Length, 0);
             this.SelectionFont = mFont;
         }
