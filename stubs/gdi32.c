@@ -14,7 +14,6 @@ typedef struct {
 int GdipCreateFromHDC(void *hdc, void **graphics);
 int GdipDeleteGraphics(void *graphics);
 int GdipSetInterpolationMode(void *graphics, int mode);
-int GdipSetPixelOffsetMode(void *graphics, int mode);
 int GdipCreateBitmapFromScan0(int width, int height, int stride, int format, void *scan0, void **bitmap);
 int GdipDisposeImage(void *image);
 int GdipDrawImageRectRectI(void *graphics, void *image, int dstx, int dsty, int dstwidth, int dstheight,
@@ -26,7 +25,6 @@ int GdipDrawImageRectRectI(void *graphics, void *image, int dstx, int dsty, int 
 #define UnitPixel 2
 #define InterpolationModeNearestNeighbor 5
 #define InterpolationModeBilinear 3
-#define PixelOffsetModeHalf 4
 
 static int stretch_mode = 1;
 
@@ -39,24 +37,42 @@ int SetStretchBltMode(void *hdc, int mode)
 }
 
 /* Returns the number of source lines drawn, 0 on failure. As in GDI, ySrc is measured from the
- * DIB's bottom edge. */
+ * DIB's bottom edge. COLORONCOLOR scales by nearest neighbour, done here since libgdiplus always
+ * smooths; other modes leave the scaling to libgdiplus. */
 int StretchDIBits(void *hdc, int xDest, int yDest, int destWidth, int destHeight, int xSrc, int ySrc,
                   int srcWidth, int srcHeight, void *bits, const BITMAPINFOHEADER *bmi,
                   unsigned int usage, unsigned int rop)
 {
     void *graphics = NULL, *bitmap = NULL;
-    int height = abs(bmi->biHeight), drawn = 0;
+    uint32_t *scaled = NULL;
+    int width = bmi->biWidth, height = abs(bmi->biHeight), top, lines = srcHeight, drawn = 0;
     (void)usage; (void)rop;
-    if (bits == NULL || bmi->biBitCount != 32 || bmi->biHeight >= 0 || GdipCreateFromHDC(hdc, &graphics) != 0)
+    if (bits == NULL || bmi->biBitCount != 32 || bmi->biHeight >= 0 || destWidth <= 0 || destHeight <= 0
+        || GdipCreateFromHDC(hdc, &graphics) != 0)
         return 0;
-    GdipSetInterpolationMode(graphics, stretch_mode == COLORONCOLOR ? InterpolationModeNearestNeighbor : InterpolationModeBilinear);
-    GdipSetPixelOffsetMode(graphics, PixelOffsetModeHalf);
-    if (GdipCreateBitmapFromScan0(bmi->biWidth, height, bmi->biWidth * 4, PixelFormat32bppRGB, bits, &bitmap) == 0) {
+    top = height - ySrc - srcHeight;
+    if (stretch_mode == COLORONCOLOR && (scaled = malloc((size_t)destWidth * destHeight * 4)) != NULL) {
+        for (int y = 0; y < destHeight; y++) {
+            int sy = top + (int)((long long)y * srcHeight / destHeight);
+            for (int x = 0; x < destWidth; x++) {
+                int sx = xSrc + (int)((long long)x * srcWidth / destWidth);
+                sx = sx < 0 ? 0 : sx >= width ? width - 1 : sx;
+                sy = sy < 0 ? 0 : sy >= height ? height - 1 : sy;
+                scaled[(size_t)y * destWidth + x] = ((const uint32_t *)bits)[(size_t)sy * width + sx];
+            }
+        }
+        bits = scaled;
+        width = srcWidth = destWidth;
+        height = srcHeight = destHeight;
+        xSrc = top = 0;
+    }
+    if (GdipCreateBitmapFromScan0(width, height, width * 4, PixelFormat32bppRGB, bits, &bitmap) == 0) {
         if (GdipDrawImageRectRectI(graphics, bitmap, xDest, yDest, destWidth, destHeight, xSrc,
-                                   height - ySrc - srcHeight, srcWidth, srcHeight, UnitPixel, NULL, NULL, NULL) == 0)
-            drawn = srcHeight;
+                                   top, srcWidth, srcHeight, UnitPixel, NULL, NULL, NULL) == 0)
+            drawn = lines;
         GdipDisposeImage(bitmap);
     }
+    free(scaled);
     GdipDeleteGraphics(graphics);
     return drawn;
 }

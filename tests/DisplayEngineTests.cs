@@ -54,6 +54,8 @@ namespace PvGUIDotNet.Tests
             {
                 // 2x2 fitted into 320x240 is 240x240, centred from x 40: each pixel is 120 wide.
                 Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), shown.GetPixel(100, 60).ToArgb());
+                // Nearest-neighbour scaling: no blend next to the border at x 160.
+                Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), shown.GetPixel(157, 60).ToArgb());
                 Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), shown.GetPixel(220, 60).ToArgb());
                 Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), shown.GetPixel(100, 180).ToArgb());
                 Assert.Equal(Color.DarkGray.ToArgb(), shown.GetPixel(10, 120).ToArgb());
