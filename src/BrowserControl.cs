@@ -192,16 +192,11 @@ namespace PvGUIDotNet
             applyButton.Visible = editor != null && editor != commandButton;
         }
 
-        private void applyButton_Click(object sender, EventArgs e)
-        {
-            Apply(sender);
-        }
-
         /// <summary>
         /// Writes the editor's value through the parameter; a refusal from the device is reported
         /// and the row keeps its value.
         /// </summary>
-        private void Apply(object aSender)
+        private void applyButton_Click(object sender, EventArgs e)
         {
             if (mEdited == null)
             {
@@ -209,7 +204,7 @@ namespace PvGUIDotNet
             }
             try
             {
-                if (aSender == commandButton)
+                if (sender == commandButton)
                 {
                     mEdited.ApplyButton(commandButton);
                 }

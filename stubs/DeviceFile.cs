@@ -54,6 +54,12 @@ namespace PvDotNet
             return interfaces;
         }
 
+        /// <summary>Every device that the file holds, whatever its subnet.</summary>
+        internal static IEnumerable<PvDeviceInfo> Devices()
+        {
+            return Load(false).SelectMany(i => i.Devices);
+        }
+
         private static PvInterface ParseInterface(string[] f)
         {
             if (f[0] == "adapter")

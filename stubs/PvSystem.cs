@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -96,7 +95,7 @@ namespace PvDotNet
         /// <summary>Finds a network device by its IP address; aDeviceInfo is null when none has it.</summary>
         public PvResult FindDevice(string aIPAddress, out PvDeviceInfo aDeviceInfo)
         {
-            aDeviceInfo = DeviceFile.Load(false).SelectMany(i => i.Devices).FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
+            aDeviceInfo = DeviceFile.Devices().FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
             return new PvResult(aDeviceInfo != null ? PvResultCode.OK : PvResultCode.NOT_FOUND);
         }
     }
@@ -245,7 +244,7 @@ namespace PvDotNet
         /// <summary>The access state that the devices file gives the device at this address.</summary>
         public static PvResult GetAccessType(string aIPAddress, ref PvAccessType aAccessType)
         {
-            PvDeviceInfo info = DeviceFile.Load(false).SelectMany(i => i.Devices).FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
+            PvDeviceInfo info = DeviceFile.Devices().FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
             aAccessType = info != null ? DeviceFile.AccessOf(info) : PvAccessType.eAccessUnknown;
             return new PvResult(info != null ? PvResultCode.OK : PvResultCode.NOT_FOUND);
         }
@@ -261,7 +260,7 @@ namespace PvDotNet
             {
                 // Each address must be well formed, and the device must be one the file holds.
                 string[] config = new[] { aIP, aSubnetMask, aGateway }.Select(a => PvNetworkUtils.IPDWORDToStr(PvNetworkUtils.IPStrToDWORD(a))).ToArray();
-                if (!DeviceFile.Load(false).SelectMany(i => i.Devices).Any(d => d.UniqueID == aMACAddress))
+                if (!DeviceFile.Devices().Any(d => d.UniqueID == aMACAddress))
                 {
                     return new PvResult(PvResultCode.NOT_FOUND, "No device with MAC address " + aMACAddress);
                 }
