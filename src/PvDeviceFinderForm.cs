@@ -747,6 +747,7 @@ namespace PvGUIDotNet
 
 				if ( !GetSelection( out selectedDevice, out pvInterface ) || ( pvInterface == null ) )
 				{
+					e.Cancel = true;
 					mRefreshing.ReleaseMutex();
 					return;
 				}
@@ -755,6 +756,7 @@ namespace PvGUIDotNet
                 if ((selectedDevice != null) && !selectedDevice.IsConfigurationValid)
                 {
                     MessageBox.Show("Under the network interface, this device does not have a valid IP configuration.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    e.Cancel = true;
                     mRefreshing.ReleaseMutex();
                     return;
                 }
@@ -763,6 +765,7 @@ namespace PvGUIDotNet
             }
             // The worker sees this after its current pass and exits.
             mStopThread = true;
+            mRefreshing.ReleaseMutex();
         }
         private void ForceIP()
         {

@@ -392,10 +392,8 @@ namespace PvGUIDotNet
                 return false;
             // Otherwise, continue on with the function.
             int aDuplicatedSubnetsCount = 0;
-            // The bound is inclusive, so the final pass asks for the index equal to
-            // InterfaceCount. Any index that does not yield a network adapter is skipped by the
-            // null check.
-            for (uint i = 0; i <= aSystem.InterfaceCount; ++i)
+            // Any interface that is not a network adapter is skipped by the null check.
+            for (uint i = 0; i < aSystem.InterfaceCount; ++i)
             {
                 PvNetworkAdapter aInterface2 = aSystem.GetInterface(i) as PvNetworkAdapter;
                 if (aInterface2 != null)

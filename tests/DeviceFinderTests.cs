@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using PvDotNet;
 using Xunit;
@@ -52,6 +54,14 @@ namespace PvGUIDotNet.Tests
                 Assert.Equal("Open", access);
                 Assert.Equal("127.0.10.1", adapterIP);
                 Assert.Equal("02:00:00:00:0a:14", ((PvDeviceInfoGEV)finder.Selected).MACAddress);
+
+                // The dialog lets go of its refresh lock once it has closed.
+                var refreshing = (Mutex)typeof(PvDeviceFinderForm).GetField("mRefreshing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder);
+                bool free = false;
+                var other = new Thread(() => free = refreshing.WaitOne(0));
+                other.Start();
+                other.Join();
+                Assert.True(free);
             }
         }
 
@@ -144,13 +154,26 @@ namespace PvGUIDotNet.Tests
         {
             using (var finder = new PvDeviceFinderForm())
             {
-                var messages = Ui.Run(() => finder.ShowDialog(), f =>
+                bool openAfterOk = false;
+                DialogResult result = DialogResult.None;
+                var messages = Ui.Run(() => result = finder.ShowDialog(), f =>
                 {
                     Ui.Find<CheckBox>(f, "showUnreachableCheckBox").Checked = true;
                     Select(f, "GV-2000");
                     Ui.Find<Button>(f, "okButton").PerformClick();
+                    // Looked at once the dialog's own loop has run on.
+                    var later = new System.Windows.Forms.Timer { Interval = 300 };
+                    later.Tick += (s, e) =>
+                    {
+                        later.Dispose();
+                        openAfterOk = f.Visible;
+                        Ui.Find<Button>(f, "cancelButton").PerformClick();
+                    };
+                    later.Start();
                 });
                 Assert.Contains("does not have a valid IP configuration", messages.Single());
+                Assert.True(openAfterOk);
+                Assert.Equal(DialogResult.Cancel, result);
                 Assert.Null(finder.Selected);
             }
         }
