@@ -85,9 +85,11 @@ namespace PvGUIDotNet
         public delegate void MouseOverPixelHandler(int aX, int aY);
         public MouseOverPixelHandler MouseOverPixel;
 
+        private TextWriterTraceListener mTraceListener = new TextWriterTraceListener(Console.Out);
+
         public DisplayEngine()
         {
-            Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+            Trace.Listeners.Add(mTraceListener);
             Debug.AutoFlush = true;
             mHScroll.Visible = false;
             mVScroll.Visible = false;
@@ -113,6 +115,13 @@ namespace PvGUIDotNet
 
         ~DisplayEngine()
         {
+        }
+
+        protected override void Dispose(bool aDisposing)
+        {
+            // The listener is global, so each display removes its own.
+            Trace.Listeners.Remove(mTraceListener);
+            base.Dispose(aDisposing);
         }
 
         public Rectangle ShrinkWidth(Rectangle aRect, int aAmount)
@@ -743,7 +752,8 @@ namespace PvGUIDotNet
             }
             catch
             { 
-                lGraphics.ReleaseHdc(lHDC);
+                // A failed draw leaves the frame as it was. The HDC stays in use for the overlay
+                // and the ROI and is released once, below.
             }
             mBufferGate.ReleaseMutex();
 
@@ -757,7 +767,7 @@ namespace PvGUIDotNet
             lGraphics.ReleaseHdc();
             if (lCreatedG)
             {
-                lGraphics = null;
+                lGraphics.Dispose();
             }
         }
 
@@ -767,14 +777,17 @@ namespace PvGUIDotNet
             Rectangle lRect = new Rectangle(mTextOverlayOffset.X + aLeft, mTextOverlayOffset.Y + aTop, mDisplayRect.Width, mDisplayRect.Height);
 
             Color lDrawColor = Color.FromArgb(mTextOverlayColor.R, mTextOverlayColor.G, mTextOverlayColor.B);
-            lGraphics.DrawString(mEffectiveTextOverlay, mTextOverlayFont, new SolidBrush(lDrawColor), mTextOverlayOffset.X + aLeft, mTextOverlayOffset.Y + aTop);
+            SolidBrush lBrush = new SolidBrush(lDrawColor);
+            lGraphics.DrawString(mEffectiveTextOverlay, mTextOverlayFont, lBrush, mTextOverlayOffset.X + aLeft, mTextOverlayOffset.Y + aTop);
+            lBrush.Dispose();
+            lGraphics.Dispose();
         }
 
         internal void CreateFontDC()
         {
             if (mTextOverlayFont != null)
             {
-                mTextOverlayFont = null;   
+                mTextOverlayFont.Dispose();
             }
 
             mTextOverlayFont = new Font("Tahoma", mTextOverlaySize, FontStyle.Regular);
@@ -962,7 +975,7 @@ namespace PvGUIDotNet
             DrawROI(lHDC, false);
 
             lGraphics.ReleaseHdc();
-            lGraphics = null;        
+            lGraphics.Dispose();
         }
 
         internal void DrawROI(IntPtr aHDC, bool aDrawAnchors)
@@ -987,6 +1000,9 @@ namespace PvGUIDotNet
             {
                 Pen lPen = new Pen(Color.FromArgb(128, 255, 255, 255));
                 lGraphics.DrawRectangle(lPen, lRect);
+                lPen.Dispose();
+                lNoFocusPen.Dispose();
+                lGraphics.Dispose();
                 return;
             }
 
@@ -1030,7 +1046,11 @@ namespace PvGUIDotNet
                 lGraphics.DrawLine(lPen, lCenterX + 5, lCenterY, lCenterX + 5 + 2, lCenterY);
                 lGraphics.DrawLine(lPen, lCenterX, lCenterY - 5 - 2, lCenterX, lCenterY - 5);
                 lGraphics.DrawLine(lPen, lCenterX, lCenterY + 5, lCenterX, lCenterY + 5 + 2);
+                lPen.Dispose();
             }
+            lPen2.Dispose();
+            lNoFocusPen.Dispose();
+            lGraphics.Dispose();
         }
 
         internal Rectangle ROIToClient(Rectangle aRect)
