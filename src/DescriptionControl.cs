@@ -17,6 +17,7 @@ namespace PvGUIDotNet
             mFont = this.Font;
             mBold = new Font(this.Font, FontStyle.Bold);
             mHeader = new Font(this.Font, FontStyle.Bold);
+            mHeader.Dispose();
             // Header font is 1.33 times the base size, for example 9pt becomes about 12pt, bold.
             mHeader = new Font(this.Font.Name, this.Font.Size * 1.33f, FontStyle.Bold, GraphicsUnit.Point, 0);
         }
@@ -60,9 +61,9 @@ namespace PvGUIDotNet
         private void AddTextNormal(string aText)
         {
             int lStart = this.Text.Length;
-            this.SelectionFont = mFont;
             // Appending always happens at the end, so text is added in call order.
             Select(this.Text.Length, 0);
+            this.SelectionFont = mFont;
             this.SelectedText = aText;
             // Mono's RichTextBox styles only selected text, so the inserted run is selected and
             // given its font.
@@ -77,8 +78,8 @@ namespace PvGUIDotNet
         private void AddTextBold(string aText)
         {
             int lStart = this.Text.Length;
-            this.SelectionFont = mBold;
             Select(this.Text.Length, 0);
+            this.SelectionFont = mBold;
             this.SelectedText = aText;
             Select(lStart, aText.Length);
             this.SelectionFont = mBold;
@@ -89,8 +90,8 @@ namespace PvGUIDotNet
         public void AddTextBig(string aText)
         {
             int lStart = this.Text.Length;
-            this.SelectionFont = mHeader;
             Select(this.Text.Length, 0);
+            this.SelectionFont = mHeader;
             this.SelectedText = aText;
             Select(lStart, aText.Length);
             this.SelectionFont = mHeader;

@@ -20,6 +20,7 @@ namespace PvGUIDotNet
         private Timer timer;
         private PictureBox pictureBox;
         private List<BrowserData> mData = new List<BrowserData>();
+        private bool mShowingError = false;
 
         public ErrorControl()
         {
@@ -99,11 +100,14 @@ namespace PvGUIDotNet
                 }
             }
             // Image 0 means no error and image 1 means an error, matching the key names set in
-            // InitializeComponent.
-            Image selectedImage = errorImageList.Images[showError ? 1 : 0];
-            if (selectedImage != pictureBox.Image)
+            // InitializeComponent. The image list makes a new image on each read, so the image
+            // is replaced only when the state changes.
+            if (showError != mShowingError)
             {
-                pictureBox.Image = selectedImage;
+                mShowingError = showError;
+                Image lastImage = pictureBox.Image;
+                pictureBox.Image = errorImageList.Images[showError ? 1 : 0];
+                lastImage.Dispose();
             }
         }
 

@@ -44,8 +44,7 @@ namespace PvGUIDotNet
             mUseDisplayNames = aUseDisplayNames;
 
             mName = "";
-            // The shown name follows the display-name setting and is also what the address-name
-            // checks below compare against.
+            // The shown name follows the display-name setting.
             if (mUseDisplayNames)
             {
                 aParameter.GetDisplayName(out mName);
@@ -99,26 +98,27 @@ namespace PvGUIDotNet
                     break;
             }
 
-            // Address handling is chosen by exact feature name, so a parameter with any other
-            // name, or one named by its display name, is shown as a plain integer.
+            // Address handling is chosen by exact feature name, whichever name is shown, so a
+            // parameter with any other name is shown as a plain integer.
+            string featureName = mParameter.Name;
             mIsMACAddress =
-                mName == "GevMACAddress";
+                featureName == "GevMACAddress";
             mIsIPAddress =
-                mName == "IPAddress" ||
-                mName == "LocalIPAddress" ||
-                mName == "DeviceIPAddress" ||
-                mName == "GevCurrentIPAddress" ||
-                mName == "GevCurrentSubnetMask" ||
-                mName == "GevCurrentDefaultGateway" ||
-                mName == "GevPersistentIPAddress" ||
-                mName == "GevPersistentSubnetMask" ||
-                mName == "GevPersistentDefaultGateway" ||
-                mName == "GevMCDA" ||
-                mName == "GevSCDA" ||
-                mName == "MulticastIPAddress" ||
-                mName == "SourceIPAddress" ||
-                mName == "SourceSCDA" ||
-                mName == "GevPrimaryApplicationIPAddress";
+                featureName == "IPAddress" ||
+                featureName == "LocalIPAddress" ||
+                featureName == "DeviceIPAddress" ||
+                featureName == "GevCurrentIPAddress" ||
+                featureName == "GevCurrentSubnetMask" ||
+                featureName == "GevCurrentDefaultGateway" ||
+                featureName == "GevPersistentIPAddress" ||
+                featureName == "GevPersistentSubnetMask" ||
+                featureName == "GevPersistentDefaultGateway" ||
+                featureName == "GevMCDA" ||
+                featureName == "GevSCDA" ||
+                featureName == "MulticastIPAddress" ||
+                featureName == "SourceIPAddress" ||
+                featureName == "SourceSCDA" ||
+                featureName == "GevPrimaryApplicationIPAddress";
 
             // Selectees are parameters this one selects, and selectors are those that select it.
             // IsSelector and IsSelectee are true when the list has any entries.
@@ -150,13 +150,12 @@ namespace PvGUIDotNet
                 readable = mParameter.Readable;
                 writable = mParameter.Writable;
 
-                // Commands have no value. The text shows whether the last Execute has completed.
-                // The other type branches below leave the local value empty, so for a readable
-                // command this text is later replaced by the empty string.
+                // Commands have no value. The text shows whether the last Execute has completed,
+                // and is carried in the local value so that a readable command keeps it.
                 if (mParameter as PvGenCommand != null)
                 {
-                    mMutex.WaitOne();
                     (mParameter as PvGenCommand).IsDone(out done);
+                    mMutex.WaitOne();
 
                     if (done)
                     {
@@ -166,6 +165,7 @@ namespace PvGUIDotNet
                     {
                         mValue = "{Executing}";
                     }
+                    value = mValue;
                     mMutex.ReleaseMutex();
                 }
 
@@ -313,7 +313,7 @@ namespace PvGUIDotNet
                     long min = 0, max = 0;
                     (mParameter as PvGenInteger).GetMin(out min);
                     (mParameter as PvGenInteger).GetMax(out max);
-                    if (read < min || read > max)
+                    if (res.IsOK && (read < min || read > max))
                     {
                         error = "Read error: parameter out of range";
                     }
@@ -876,11 +876,11 @@ namespace PvGUIDotNet
                 }
 
                 // Floats are edited with three decimals and a step of 1. The limits are converted
-                // to decimal, and a double outside decimal's range makes that conversion throw.
+                // to decimal, and a limit at or beyond decimal's range becomes decimal's own limit.
                 aUpDown.DecimalPlaces = 3;
                 aUpDown.Hexadecimal = false;
-                aUpDown.Minimum = (decimal)minimum;
-                aUpDown.Maximum = (decimal)maximum;
+                aUpDown.Minimum = minimum <= (double)decimal.MinValue ? decimal.MinValue : (decimal)minimum;
+                aUpDown.Maximum = maximum >= (double)decimal.MaxValue ? decimal.MaxValue : (decimal)maximum;
                 aUpDown.Increment = 1;
 
                 try

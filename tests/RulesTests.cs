@@ -38,11 +38,25 @@ namespace PvGUIDotNet.Tests
             Assert.Equal("{Not available}", unavailable.GetValue(false));
             Assert.False(unavailable.Error);
 
-            // Address formatting goes by the feature name, so a display name shows a plain integer.
+            // Address formatting goes by the feature name, whichever name is shown.
             Assert.Equal("Current IP Address", Data(parameters, "GevCurrentIPAddress", true).Name);
-            Assert.Equal(0x7F000A14 + " ", Data(parameters, "GevCurrentIPAddress", true).GetValue(false));
+            Assert.Equal("127.0.10.20", Data(parameters, "GevCurrentIPAddress", true).GetValue(false));
             Assert.True(Data(parameters, "GainSelector").IsSelector);
             Assert.True(Data(parameters, "Gain").IsSelectee);
+        }
+
+        [Fact]
+        public void AFloatEditorTakesLimitsBeyondDecimalsRangeAsDecimalsOwn()
+        {
+            PvGenParameterArray parameters = Parameters();
+            FieldInfo limit = typeof(PvGenFloat).GetField("mMax", BindingFlags.NonPublic | BindingFlags.Instance);
+            limit.SetValue(parameters.Get("Gain"), 1e300);
+            using (var upDown = new NumericUpDown())
+            {
+                Data(parameters, "Gain").ConfigureNumericUpDown(upDown);
+                Assert.Equal(decimal.MaxValue, upDown.Maximum);
+                Assert.Equal(1, upDown.Value);
+            }
         }
 
         [Fact]
