@@ -6,8 +6,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Diagnostics;
-using System.Windows.Forms;
 using PvDotNet;
 
 
@@ -774,7 +772,6 @@ namespace PvGUIDotNet
         internal void DrawTextOverlay(IntPtr aHDC, int aTop, int aLeft)
         {
             Graphics lGraphics = Graphics.FromHdc(aHDC);
-            Rectangle lRect = new Rectangle(mTextOverlayOffset.X + aLeft, mTextOverlayOffset.Y + aTop, mDisplayRect.Width, mDisplayRect.Height);
 
             Color lDrawColor = Color.FromArgb(mTextOverlayColor.R, mTextOverlayColor.G, mTextOverlayColor.B);
             SolidBrush lBrush = new SolidBrush(lDrawColor);
@@ -959,7 +956,7 @@ namespace PvGUIDotNet
             }
         }
 
-        internal void OnTimedEvent(Object aSource, EventArgs eEventArgs)
+        internal void OnTimedEvent(Object aSource, EventArgs aArgs)
         {
             // The timer only runs while the control has focus. It redraws the ROI outline without
             // anchors every 100 ms.
@@ -994,14 +991,12 @@ namespace PvGUIDotNet
 
             Rectangle lRect = ROIToClient(mROIRect);
             
-            Pen lNoFocusPen = new Pen(Color.White);
             // Without focus, only a translucent outline is drawn and the anchors are skipped.
             if (!this.Focused)
             {
                 Pen lPen = new Pen(Color.FromArgb(128, 255, 255, 255));
                 lGraphics.DrawRectangle(lPen, lRect);
                 lPen.Dispose();
-                lNoFocusPen.Dispose();
                 lGraphics.Dispose();
                 return;
             }
@@ -1049,14 +1044,13 @@ namespace PvGUIDotNet
                 lPen.Dispose();
             }
             lPen2.Dispose();
-            lNoFocusPen.Dispose();
             lGraphics.Dispose();
         }
 
         internal Rectangle ROIToClient(Rectangle aRect)
         {
-            double lDstToSrcW = (double)mDestRect.Width / (double)mSrcRect.Width;
-            double lDstToSrcH = (double)mDestRect.Height / (double)mSrcRect.Height;
+            double lDstToSrcW = (double)mDestRect.Width / mSrcRect.Width;
+            double lDstToSrcH = (double)mDestRect.Height / mSrcRect.Height;
 
             double lLeft = (aRect.Left - mSrcRect.Left) * lDstToSrcW;
             double lTop = (aRect.Top - (mBufferHeight - mSrcRect.Bottom)) * lDstToSrcH;
@@ -1087,8 +1081,8 @@ namespace PvGUIDotNet
 
         internal void ClientToROI(ref Point aPoint)
         {
-            double lDstToSrcW = (double)mDestRect.Width / (double)mSrcRect.Width;
-            double lDstToSrcH = (double)mDestRect.Height / (double)mSrcRect.Height;
+            double lDstToSrcW = (double)mDestRect.Width / mSrcRect.Width;
+            double lDstToSrcH = (double)mDestRect.Height / mSrcRect.Height;
 
             // This is the inverse of ROIToClient. Adding 0.5 rounds to the nearest buffer pixel.
             aPoint.X = (int)((aPoint.X - mDestRect.Left) / lDstToSrcW + mSrcRect.Left + 0.5);
@@ -1100,8 +1094,8 @@ namespace PvGUIDotNet
             if (MouseOverPixel != null)
             {
                 Point lPoint = PointToClient(Cursor.Position);
-                double lH = (double)mDestRect.Width / (double)mSrcRect.Width;
-                double lV = (double)mDestRect.Height / (double)mSrcRect.Height;
+                double lH = (double)mDestRect.Width / mSrcRect.Width;
+                double lV = (double)mDestRect.Height / mSrcRect.Height;
                 // The cursor is shifted back by half a displayed pixel before converting, so
                 // rounding selects the pixel under the cursor. The event fires only for points
                 // inside the buffer.
@@ -1390,7 +1384,7 @@ namespace PvGUIDotNet
                         double dWidth, dHeight;
                         if ((mBufferWidth * mZoom) < mDestRect.Width)
                         {
-                            dHeight = (double)mDestRect.Height / (double)mBufferHeight * (double)mBufferWidth;
+                            dHeight = (double)mDestRect.Height / mBufferHeight * mBufferWidth;
                             // While zoomed, if the scaled width still fits inside the
                             // height-derived fit width, the view falls back to FIT. For example,
                             // with a 400x300 window and a 1000x1000 buffer, dHeight is 300, so any
@@ -1402,7 +1396,7 @@ namespace PvGUIDotNet
                         }
                         else
                         {
-                            dWidth = (double)mDestRect.Width / (double)mBufferWidth * (double)mBufferHeight;
+                            dWidth = (double)mDestRect.Width / mBufferWidth * mBufferHeight;
                             if ((mBufferHeight * mZoom) <= dWidth)
                             {
                                 mDisplayType = DisplayType.FIT;
@@ -1415,8 +1409,8 @@ namespace PvGUIDotNet
                     }
 
                     // calculate zoom when we don't fit on display now.
-                    double lHoriz = (double)mBufferWidth / (double)mDestRect.Width;
-                    double lVert = (double)mBufferHeight / (double)mDestRect.Height;
+                    double lHoriz = (double)mBufferWidth / mDestRect.Width;
+                    double lVert = (double)mBufferHeight / mDestRect.Height;
 
                     if (lVert > lHoriz)
                     {
@@ -1518,12 +1512,12 @@ namespace PvGUIDotNet
 
                 // The offset from the centre in zoomed pixels is converted back to buffer pixels
                 // around the buffer's centre. For example, with buffer 1000, mZoom 2, dest 800 and
-                // the scroll centred (lTemp 0), the source span is 300..700.
-                int lTemp = (int)(mHScrollPos - mHScrollRange / 2.0);
+                // the scroll centred (lCenterOffset 0), the source span is 300..700.
+                int lCenterOffset = (int)(mHScrollPos - mHScrollRange / 2.0);
 
                 double lBufferWidthZoomed = mSrcRect.Width * mZoom;
-                int lLeft = (int)((lBufferWidthZoomed / 2.0 - mDestRect.Width / 2.0 + lTemp) / mZoom + 0.5);
-                int lRight = (int)((lBufferWidthZoomed / 2.0 + mDestRect.Width / 2.0 + lTemp) / mZoom + 0.5);
+                int lLeft = (int)((lBufferWidthZoomed / 2.0 - mDestRect.Width / 2.0 + lCenterOffset) / mZoom + 0.5);
+                int lRight = (int)((lBufferWidthZoomed / 2.0 + mDestRect.Width / 2.0 + lCenterOffset) / mZoom + 0.5);
 
                 lSrcRect = RectSetLTRB(lLeft, lSrcRect.Top, lRight, lSrcRect.Bottom);
 
@@ -1588,10 +1582,10 @@ namespace PvGUIDotNet
                 // The vertical offset is taken from (range - position), so it runs opposite to the
                 // horizontal one. ClientToROI and ROIToClient use the matching (mBufferHeight -
                 // mSrcRect.Bottom) offset.
-                int lTemp = (int)(mVScrollRange - mVScrollPos) - mVScrollRange / 2;
+                int lCenterOffset = (int)(mVScrollRange - mVScrollPos) - mVScrollRange / 2;
                 double lBufferHeightZoomed = mSrcRect.Height * mZoom;
-                int lTop = (int)((lBufferHeightZoomed / 2.0 - mDestRect.Height / 2.0 + lTemp) / mZoom + 0.5);
-                int lBottom = (int)((lBufferHeightZoomed / 2.0 + mDestRect.Height / 2.0 + lTemp) / mZoom + 0.5);
+                int lTop = (int)((lBufferHeightZoomed / 2.0 - mDestRect.Height / 2.0 + lCenterOffset) / mZoom + 0.5);
+                int lBottom = (int)((lBufferHeightZoomed / 2.0 + mDestRect.Height / 2.0 + lCenterOffset) / mZoom + 0.5);
 
                 lSrcRect = RectSetLTRB(lSrcRect.Left, lTop, lSrcRect.Right, lBottom);
 
@@ -1618,19 +1612,20 @@ namespace PvGUIDotNet
                 lDestRect = RectSetLTRB(lDestRect.Left, lTop, lDestRect.Right, lBottom);
             }
 
-            double lDestToSrcW = (double)lDestRect.Width / (double)lSrcRect.Width;
-            double lDestToSrcH = (double)lDestRect.Height / (double)lSrcRect.Height;
+            double lDestToSrcW = (double)lDestRect.Width / lSrcRect.Width;
+            double lDestToSrcH = (double)lDestRect.Height / lSrcRect.Height;
 
             // Now check that the scale factor between Src and Dest are the same.
             if (Math.Abs(lDestToSrcW - lDestToSrcH) > 0.05)
             {
-                double lSum = lDestToSrcW;
-                // Just keep decrease srcBot src width Dest untill we find a
+                double lScale = lDestToSrcW;
+                // Both axes take the width's scale: the source span is sized from the destination,
+                // and then the destination from the clamped source.
 
-                int lRight = lSrcRect.Left + (int)(lDestRect.Width / lSum + 2);
-                int lUntil = lSrcRect.Top + (int)(lDestRect.Height / lSum + 2);
+                int lRight = lSrcRect.Left + (int)(lDestRect.Width / lScale + 2);
+                int lBottom = lSrcRect.Top + (int)(lDestRect.Height / lScale + 2);
 
-                lSrcRect = RectSetLTRB(lSrcRect.Left, lSrcRect.Top, lRight, lUntil);
+                lSrcRect = RectSetLTRB(lSrcRect.Left, lSrcRect.Top, lRight, lBottom);
 
                 if (lSrcRect.Right > mBufferWidth)
                 { 
@@ -1642,10 +1637,10 @@ namespace PvGUIDotNet
                     lSrcRect = RectSetLTRB(lSrcRect.Left, lSrcRect.Top, lSrcRect.Right, mBufferHeight);
                 }
 
-                lRight = lDestRect.Left + (int)(lSrcRect.Width * lSum + 0.5);
-                lUntil = lDestRect.Top + (int)(lSrcRect.Height * lSum + 0.5);
+                lRight = lDestRect.Left + (int)(lSrcRect.Width * lScale + 0.5);
+                lBottom = lDestRect.Top + (int)(lSrcRect.Height * lScale + 0.5);
 
-                lDestRect = RectSetLTRB(lDestRect.Left, lDestRect.Top, lRight, lUntil);
+                lDestRect = RectSetLTRB(lDestRect.Left, lDestRect.Top, lRight, lBottom);
 
                 // The destination is clipped to the display area only when the source reaches the
                 // buffer's bottom-right edge.
