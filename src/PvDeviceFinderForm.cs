@@ -31,7 +31,7 @@ namespace PvGUIDotNet
 		internal const int IMG_GEV_WARNING = 12;
 		internal const int IMG_HUB = 13;
 		internal const int IMG_HUB_EBUS = 14;
-		internal const int IMG_HUG_WARNING = 15;
+		internal const int IMG_HUB_WARNING = 15;
 		internal const int IMG_HUB_ERROR = 16;
 		internal const int IMG_USB = 17;
 		internal const int IMG_USB_EBUS = 18;
@@ -330,10 +330,10 @@ namespace PvGUIDotNet
 		void UpdateListView( ListView aListView, List< AttributePair > aAttributes ) 
 		{
             // Compare list items to not update anything needlessly
-            if ( (int)aListView.Items.Count == aAttributes.Count )
+            if ( aListView.Items.Count == aAttributes.Count )
 			{
 				// The list count is the same, we need to check each item to see if it's different
-                for (int i = 0; i < (int)aListView.Items.Count; ++i)
+                for (int i = 0; i < aListView.Items.Count; ++i)
                 {
                     ListViewItem lvi       = aListView.Items[i];
                     AttributePair newValue = aAttributes[i];

@@ -283,11 +283,11 @@ namespace PvGUIDotNet
         {
             if (Selectable == false)
             {
-                Image = 25;
+                Image = PvDeviceFinderForm.IMG_GEV_DISABLED;
                 return;
             }
                  
-            Image = aDeviceInfo.IsConfigurationValid == true ? 1 : 3;
+            Image = aDeviceInfo.IsConfigurationValid == true ? PvDeviceFinderForm.IMG_GEV : PvDeviceFinderForm.IMG_GEV_BAD;
         }
 
         public override void FinalizeUpdate()
@@ -477,15 +477,15 @@ namespace PvGUIDotNet
         {
             PvNetworkAdapter aNetworkAdapter = aInterface as PvNetworkAdapter;
 
-            Image = 5;
+            Image = PvDeviceFinderForm.IMG_INTERFACE;
             Boolean IPValid = true;
             Boolean SMValid = true;
             Boolean DuplicatedSubnet = false;
             int HowManyTimesAdded = 0;
             for (uint i = 0; i < aNetworkAdapter.IPAddressCount; ++i)
             {
-                IPValid &= aNetworkAdapter.GetIPAddress(i) != "0.0.0.0" ? true :false;
-                SMValid &= aNetworkAdapter.GetSubnetMask(i) != "0.0.0.0" ? true : false;
+                IPValid &= aNetworkAdapter.GetIPAddress(i) != "0.0.0.0";
+                SMValid &= aNetworkAdapter.GetSubnetMask(i) != "0.0.0.0";
                 DuplicatedSubnet |= IsDuplicatedSubnet(aSystem, aNetworkAdapter, HowManyTimesAdded);
                 HowManyTimesAdded++;
 
@@ -496,31 +496,31 @@ namespace PvGUIDotNet
             {
                             if (!IPValid)
                             {
-                                Image = 10;
+                                Image = PvDeviceFinderForm.IMG_EBUS_ERROR;
                             }
                             else if (SMValid == false || DuplicatedSubnet == true)
                             {
-                                Image = 11;
+                                Image = PvDeviceFinderForm.IMG_EBUS_WARNING;
                             }
                             else
                             {
-                                Image = 7;
+                                Image = PvDeviceFinderForm.IMG_EBUS;
                             }
             }
             else
             {
-                            Image = 5;
+                            Image = PvDeviceFinderForm.IMG_INTERFACE;
                             if (!IPValid)
                             {
-                                Image = 8;
+                                Image = PvDeviceFinderForm.IMG_INTERFACE_ERROR;
                             }
                             else if (SMValid == false || DuplicatedSubnet == true)
                             {
-                                Image = 9;
+                                Image = PvDeviceFinderForm.IMG_INTERFACE_WARNING;
                             }
                             else
                             {
-                                Image = 5;
+                                Image = PvDeviceFinderForm.IMG_INTERFACE;
                             }
             }
 
@@ -576,11 +576,11 @@ namespace PvGUIDotNet
         {
             if (Selectable == false)
             {
-                Image = 26;
+                Image = PvDeviceFinderForm.IMG_IPORT_DISABLED;
                 return;
             }
 
-            Image = aDeviceInfo.IsConfigurationValid == true ? 0 : 2;
+            Image = aDeviceInfo.IsConfigurationValid == true ? PvDeviceFinderForm.IMG_IPORT : PvDeviceFinderForm.IMG_IPORT_BAD;
         }
     }
 
@@ -603,16 +603,16 @@ namespace PvGUIDotNet
 
         protected override void UpdateAttributes(PvInterface aInterface, PvDeviceInfo aDeviceInfo)
         {
-            PvDeviceInfoU3V aD = aDeviceInfo as PvDeviceInfoU3V;
-            if (aD == null)
+            PvDeviceInfoU3V aDeviceInfoU3V = aDeviceInfo as PvDeviceInfoU3V;
+            if (aDeviceInfoU3V == null)
             {
                 return;
             }
-            string aGenCPVersionString = (aD.GenCPVersion >> 16).ToString() + "." + (aD.GenCPVersion & 0xFFFF).ToString();
-            string aU3VVersionString = (aD.U3VVersion >> 16).ToString() + "." + (aD.U3VVersion & 0xFFFF).ToString();
-            string aMaxPowerString = aD.MaxPower.ToString() + " mA";
+            string aGenCPVersionString = (aDeviceInfoU3V.GenCPVersion >> 16).ToString() + "." + (aDeviceInfoU3V.GenCPVersion & 0xFFFF).ToString();
+            string aU3VVersionString = (aDeviceInfoU3V.U3VVersion >> 16).ToString() + "." + (aDeviceInfoU3V.U3VVersion & 0xFFFF).ToString();
+            string aMaxPowerString = aDeviceInfoU3V.MaxPower.ToString() + " mA";
             string aUSBSpeedString = "";
-            switch (aD.Speed)
+            switch (aDeviceInfoU3V.Speed)
             {
                 case PvUSBSpeed.eUSBSpeedLow:
                     aUSBSpeedString = "Low";
@@ -635,28 +635,28 @@ namespace PvGUIDotNet
             }
 
             Attributes.Clear();
-            Attributes.Add(new AttributePair("Vendor Name", aD.VendorName));
-            Attributes.Add(new AttributePair("Model Name", aD.ModelName));
-            Attributes.Add(new AttributePair("Version", aD.Version));
-            Attributes.Add(new AttributePair("Manufacturer Info", aD.ManufacturerInfo));
-            Attributes.Add(new AttributePair("Serial Number", aD.SerialNumber));
-            Attributes.Add(new AttributePair("User Defined Name", aD.UserDefinedName));
+            Attributes.Add(new AttributePair("Vendor Name", aDeviceInfoU3V.VendorName));
+            Attributes.Add(new AttributePair("Model Name", aDeviceInfoU3V.ModelName));
+            Attributes.Add(new AttributePair("Version", aDeviceInfoU3V.Version));
+            Attributes.Add(new AttributePair("Manufacturer Info", aDeviceInfoU3V.ManufacturerInfo));
+            Attributes.Add(new AttributePair("Serial Number", aDeviceInfoU3V.SerialNumber));
+            Attributes.Add(new AttributePair("User Defined Name", aDeviceInfoU3V.UserDefinedName));
             // The configuration row is not coloured, while license and driver problems are shown
             // in red.
-            Attributes.Add(new AttributePair("Configuration Valid", aD.IsConfigurationValid));
-            Attributes.Add(new AttributePair("Receiver License Valid", aD.IsLicenseValid, aD.IsLicenseValid ? Color.White : Color.Red));
+            Attributes.Add(new AttributePair("Configuration Valid", aDeviceInfoU3V.IsConfigurationValid));
+            Attributes.Add(new AttributePair("Receiver License Valid", aDeviceInfoU3V.IsLicenseValid, aDeviceInfoU3V.IsLicenseValid ? Color.White : Color.Red));
             Attributes.Add(new AttributePair("GenCP Version", aGenCPVersionString));
             Attributes.Add(new AttributePair("U3V Version", aU3VVersionString));
-            Attributes.Add(new AttributePair("Device GUID", aD.DeviceGUID));
-            Attributes.Add(new AttributePair("Family Name", aD.FamilyName));
-            Attributes.Add(new AttributePair("U3V Serial Number", aD.U3VSerialNumber));
-            Attributes.Add(new AttributePair("Low Speed Supported", aD.IsLowSpeedSupported));
-            Attributes.Add(new AttributePair("Full Speed Supported", aD.IsFullSpeedSupported));
-            Attributes.Add(new AttributePair("High Speed Supported", aD.IsHighSpeedSupported));
-            Attributes.Add(new AttributePair("Super Speed Supported", aD.IsSuperSpeedSupported));
-            Attributes.Add(new AttributePair("Speed", aUSBSpeedString, aD.Speed == PvUSBSpeed.eUSBSpeedSuper ? Color.White : Color.Yellow ));
+            Attributes.Add(new AttributePair("Device GUID", aDeviceInfoU3V.DeviceGUID));
+            Attributes.Add(new AttributePair("Family Name", aDeviceInfoU3V.FamilyName));
+            Attributes.Add(new AttributePair("U3V Serial Number", aDeviceInfoU3V.U3VSerialNumber));
+            Attributes.Add(new AttributePair("Low Speed Supported", aDeviceInfoU3V.IsLowSpeedSupported));
+            Attributes.Add(new AttributePair("Full Speed Supported", aDeviceInfoU3V.IsFullSpeedSupported));
+            Attributes.Add(new AttributePair("High Speed Supported", aDeviceInfoU3V.IsHighSpeedSupported));
+            Attributes.Add(new AttributePair("Super Speed Supported", aDeviceInfoU3V.IsSuperSpeedSupported));
+            Attributes.Add(new AttributePair("Speed", aUSBSpeedString, aDeviceInfoU3V.Speed == PvUSBSpeed.eUSBSpeedSuper ? Color.White : Color.Yellow ));
             Attributes.Add(new AttributePair("Max Power", aMaxPowerString));
-            Attributes.Add(new AttributePair("Braverel Driver Installed", aD.IsBraverelDriverInstalled, aD.IsBraverelDriverInstalled ? Color.White : Color.Red));
+            Attributes.Add(new AttributePair("Braverel Driver Installed", aDeviceInfoU3V.IsBraverelDriverInstalled, aDeviceInfoU3V.IsBraverelDriverInstalled ? Color.White : Color.Red));
 
             // A USB3 device is always marked reachable, whatever its configuration state.
             IsReachable = true;
@@ -666,23 +666,23 @@ namespace PvGUIDotNet
         {
             if (Selectable == false)
             {
-                Image = 27;
+                Image = PvDeviceFinderForm.IMG_U3V_DISABLED;
                 return;
             }
 
             // This cast assumes the info is U3V, and a missing driver takes priority over the
             // speed warning.
-            PvDeviceInfoU3V aD = aDeviceInfo as PvDeviceInfoU3V;
+            PvDeviceInfoU3V aDeviceInfoU3V = aDeviceInfo as PvDeviceInfoU3V;
 
             // The default icon stands for a driver that is installed and running at super speed.
-            Image = 21;
-            if (aD.IsBraverelDriverInstalled == false)
+            Image = PvDeviceFinderForm.IMG_U3V;
+            if (aDeviceInfoU3V.IsBraverelDriverInstalled == false)
             {
-                Image = 24;
+                Image = PvDeviceFinderForm.IMG_U3V_ERROR;
             }
-            else if (aD.Speed != PvUSBSpeed.eUSBSpeedSuper)
+            else if (aDeviceInfoU3V.Speed != PvUSBSpeed.eUSBSpeedSuper)
             {
-                Image = 23;
+                Image = PvDeviceFinderForm.IMG_U3V_WARNING;
             }
         }
     }
@@ -704,14 +704,14 @@ namespace PvGUIDotNet
 
         protected override void UpdateAttributes(PvInterface aInterface, PvDeviceInfo aDeviceInfo)
         {
-            PvDeviceInfoUSB aDI = aDeviceInfo as PvDeviceInfoUSB;
-            if(aDI == null)
+            PvDeviceInfoUSB aDeviceInfoUSB = aDeviceInfo as PvDeviceInfoUSB;
+            if(aDeviceInfoUSB == null)
             {
                 return;
             }
 
             string aStatus = "";
-            PvUSBStatus aUSBStatus = aDI.Status;
+            PvUSBStatus aUSBStatus = aDeviceInfoUSB.Status;
             switch (aUSBStatus)
             {
                 case PvUSBStatus.eUSBStatusUnknown:
@@ -762,11 +762,11 @@ namespace PvGUIDotNet
         {
             if (Selectable == false)
             {
-                Image = 28;
+                Image = PvDeviceFinderForm.IMG_USB_DISABLED;
                 return;
             }
 
-            Image = 17;
+            Image = PvDeviceFinderForm.IMG_USB;
         }
     }
 
@@ -836,7 +836,7 @@ namespace PvGUIDotNet
 
         protected override void UpdateImage(PvSystem aSystem, PvInterface aInterface)
         {
-            Image = 13;
+            Image = PvDeviceFinderForm.IMG_HUB;
         }
     }
 }
