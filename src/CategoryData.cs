@@ -71,8 +71,7 @@ namespace PvGUIDotNet
                 desc += "\n";
                 // The <b> and </b> markers are parsed by DescriptionControl.AddText to switch bold
                 // on and off.
-                string result= "Category Name: <b>" + mName + "</b>\nType: <b>Category</b>\nName Space<b>: " + mNameSpace + "</b>";
-                desc += result;
+                desc += "Category Name: <b>" + mName + "</b>\nType: <b>Category</b>\nName Space<b>: " + mNameSpace + "</b>";
                 return desc;
             }
         }
@@ -111,10 +110,10 @@ namespace PvGUIDotNet
 
             // Children are inserted right after this category's row, keeping their order; for a
             // row at index 4, the first child goes to 5.
-            int Index = aListView.Items.IndexOf(ListViewItem);
+            int index = aListView.Items.IndexOf(ListViewItem);
             foreach (var li in items)
             {
-                aListView.Items.Insert(++Index, li);
+                aListView.Items.Insert(++index, li);
 
                 ParameterData pd = li.Tag as ParameterData;
                 if (pd != null)

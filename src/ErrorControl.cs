@@ -125,14 +125,13 @@ namespace PvGUIDotNet
                 // Text is fine as is. No breaks needed
                 return text;
             }
-            int maxLength = maximumSingleLineTooltipLength;
             var result = new StringBuilder();
             int length = 0;
             for (int i = 0; i < text.Length; i++)
             {
                 // Breaks only at whitespace once at least 120 characters are on the line, so a
                 // word running past 120 stays whole and lines can be longer.
-                if (length >= maxLength && char.IsWhiteSpace(text[i]))
+                if (length >= maximumSingleLineTooltipLength && char.IsWhiteSpace(text[i]))
                 {
                     result.Append(Environment.NewLine);
                     length = 0;

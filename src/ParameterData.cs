@@ -65,9 +65,7 @@ namespace PvGUIDotNet
             PvGenVisibility visibility = (PvGenVisibility)999;
             mParameter.GetVisibility(ref visibility);
             mVisibility = visibility.ToString();
-            bool streamable = false;
-            streamable = mParameter.Streamable;
-            mStreamable = streamable.ToString();
+            mStreamable = mParameter.Streamable.ToString();
 
             mParameter.GetType(ref mType);
             // Types not listed here leave the type text unset.
@@ -513,9 +511,9 @@ namespace PvGUIDotNet
                             {
                                 enumerationParameter.GetEntryByIndex(i, out enumerationEntry);
 
-                                string d = "";
-                                enumerationEntry.GetDisplayName(out d);
-                                string entryDetails = "<b>" + d + "</b>\n";
+                                string displayName = "";
+                                enumerationEntry.GetDisplayName(out displayName);
+                                string entryDetails = "<b>" + displayName + "</b>\n";
 
                                 enumerationEntry.GetDescription(out description);
                                 if (description.Length > 0)
@@ -633,9 +631,9 @@ namespace PvGUIDotNet
                             PvGenRegister registerParameter = mParameter as PvGenRegister;
                             long length = 0;
                             registerParameter.GetLength(out length);
-                            string l = "Length: <b>" + length.ToString() + "</b> bytes\n";
+                            string lengthText = "Length: <b>" + length.ToString() + "</b> bytes\n";
                             fullDetails += "This feature can only be accessed programmatically.\n";
-                            fullDetails += l;
+                            fullDetails += lengthText;
                         }
                         break;
                 }
@@ -995,18 +993,18 @@ namespace PvGUIDotNet
                     // than using the index.
                     if (entry.Available)
                     {
-                        string dName = "";
-                        string utName = "";
+                        string displayName = "";
+                        string name = "";
                         long value = 0;
 
-                        entry.GetDisplayName(out dName);
-                        entry.GetName(out utName);
+                        entry.GetDisplayName(out displayName);
+                        entry.GetName(out name);
                         entry.GetValue(out value);
 
-                        EnumEntryComboItem item = new EnumEntryComboItem(mUseDisplayNames ? dName : utName,
-                            value, utName);
+                        EnumEntryComboItem item = new EnumEntryComboItem(mUseDisplayNames ? displayName : name,
+                            value, name);
                         int index = aComboBox.Items.Add(item);
-                        if (utName == str)
+                        if (name == str)
                         {
                             aComboBox.SelectedIndex = index;
                         }
