@@ -16,8 +16,6 @@ namespace PvGUIDotNet
         {
             mFont = this.Font;
             mBold = new Font(this.Font, FontStyle.Bold);
-            mHeader = new Font(this.Font, FontStyle.Bold);
-            mHeader.Dispose();
             // Header font is 1.33 times the base size, for example 9pt becomes about 12pt, bold.
             mHeader = new Font(this.Font.Name, this.Font.Size * 1.33f, FontStyle.Bold, GraphicsUnit.Point, 0);
         }
