@@ -58,42 +58,33 @@ namespace PvGUIDotNet
 
         private void AddTextNormal(string aText)
         {
-            int lStart = this.Text.Length;
-            // Appending always happens at the end, so text is added in call order.
-            Select(this.Text.Length, 0);
-            this.SelectionFont = mFont;
-            this.SelectedText = aText;
-            // Mono's RichTextBox styles only selected text, so the inserted run is selected and
-            // given its font.
-            Select(lStart, aText.Length);
-            this.SelectionFont = mFont;
-            Select(this.Text.Length, 0);
-            // Restores the normal font at the caret so later typing or appends are not styled by
-            // the last run.
-            this.SelectionFont = mFont;
+            AddTextInFont(aText, mFont);
         }
 
         private void AddTextBold(string aText)
         {
-            int lStart = this.Text.Length;
-            Select(this.Text.Length, 0);
-            this.SelectionFont = mBold;
-            this.SelectedText = aText;
-            Select(lStart, aText.Length);
-            this.SelectionFont = mBold;
-            Select(this.Text.Length, 0);
-            this.SelectionFont = mFont;
+            AddTextInFont(aText, mBold);
         }
 
         public void AddTextBig(string aText)
         {
+            AddTextInFont(aText, mHeader);
+        }
+
+        private void AddTextInFont(string aText, Font aFont)
+        {
             int lStart = this.Text.Length;
+            // Appending always happens at the end, so text is added in call order.
             Select(this.Text.Length, 0);
-            this.SelectionFont = mHeader;
+            this.SelectionFont = aFont;
             this.SelectedText = aText;
+            // Mono's RichTextBox styles only selected text, so the inserted run is selected and
+            // given its font.
             Select(lStart, aText.Length);
-            this.SelectionFont = mHeader;
+            this.SelectionFont = aFont;
             Select(this.Text.Length, 0);
+            // Restores the normal font at the caret so later typing or appends are not styled by
+            // the last run.
             this.SelectionFont = mFont;
         }
     }
