@@ -28,6 +28,10 @@ namespace PvGUIDotNet
         private NumericUpDown numericUpDown;
         private ComboBox comboBox;
         private Button commandButton;
+        /// <summary>
+        /// The four editors, of which at most one shows at a time.
+        /// </summary>
+        private Control[] mEditors;
         private Button applyButton;
         private ErrorControl errorControl;
         private DescriptionControl descriptionControl;
@@ -185,7 +189,7 @@ namespace PvGUIDotNet
             {
                 mEdited.ConfigureButton(commandButton);
             }
-            foreach (Control c in new Control[] { textBox, numericUpDown, comboBox, commandButton })
+            foreach (Control c in mEditors)
             {
                 c.Visible = c == editor;
             }
@@ -269,7 +273,8 @@ namespace PvGUIDotNet
             editorPanel.Dock = DockStyle.Bottom;
             editorPanel.Height = 30;
             editorPanel.Name = "editorPanel";
-            foreach (Control c in new Control[] { textBox, numericUpDown, comboBox, commandButton })
+            mEditors = new Control[] { textBox, numericUpDown, comboBox, commandButton };
+            foreach (Control c in mEditors)
             {
                 c.Location = new Point(3, 4);
                 c.Width = 220;
