@@ -119,6 +119,12 @@ namespace PvDotNet
             throw new FormatException("unknown kind '" + f[0] + "'");
         }
 
+        /// <summary>The network device that the file gives this IP address; null when none has it.</summary>
+        internal static PvDeviceInfo DeviceAt(string aIPAddress)
+        {
+            return Devices().FirstOrDefault(d => IPOf(d) == aIPAddress);
+        }
+
         /// <summary>The IP address of a network device; null for a USB one.</summary>
         internal static string IPOf(PvDeviceInfo aInfo)
         {

@@ -95,7 +95,7 @@ namespace PvDotNet
         /// <summary>Finds a network device by its IP address; aDeviceInfo is null when none has it.</summary>
         public PvResult FindDevice(string aIPAddress, out PvDeviceInfo aDeviceInfo)
         {
-            aDeviceInfo = DeviceFile.Devices().FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
+            aDeviceInfo = DeviceFile.DeviceAt(aIPAddress);
             return new PvResult(aDeviceInfo != null ? PvResultCode.OK : PvResultCode.NOT_FOUND);
         }
     }
@@ -244,7 +244,7 @@ namespace PvDotNet
         /// <summary>The access state that the devices file gives the device at this address.</summary>
         public static PvResult GetAccessType(string aIPAddress, ref PvAccessType aAccessType)
         {
-            PvDeviceInfo info = DeviceFile.Devices().FirstOrDefault(d => DeviceFile.IPOf(d) == aIPAddress);
+            PvDeviceInfo info = DeviceFile.DeviceAt(aIPAddress);
             aAccessType = info != null ? DeviceFile.AccessOf(info) : PvAccessType.eAccessUnknown;
             return new PvResult(info != null ? PvResultCode.OK : PvResultCode.NOT_FOUND);
         }
